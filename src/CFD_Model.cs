@@ -790,6 +790,7 @@ namespace torneRio
 
             // layers
             MakeLayers();
+            MakeFeatureEdgesIncludedAngle();
 
             MakeSamplePaches();
             MakeWalls();

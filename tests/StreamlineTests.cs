@@ -9,6 +9,7 @@ using Grasshopper.Kernel.Special;
 using Rhino;
 using Rhino.Display;
 using Rhino.DocObjects;
+using torneRio.Example;
 using Xunit;
 
 namespace torneRio.Tests
@@ -40,11 +41,11 @@ namespace torneRio.Tests
         [Fact]
         public void PlotterDrawsBakesAndGivesTheSpeedRange()
         {
-            var c = Host.Drop(new streamline_plotter());
+            var c = Canvas.Drop(new streamline_plotter());
             c.Params.Input[1].SetPersistentData(Read(Csv));
             c.Params.Input[2].SetPersistentData(1);
             c.ExpireSolution(true);
-            Assert.Equal(new object[] { 2.0, 6.0 }, Host.Out(c, 0).Concat(Host.Out(c, 1)));
+            Assert.Equal(new object[] { 2.0, 6.0 }, Canvas.Out(c, 0).Concat(Canvas.Out(c, 1)));
 
             var calls = Draw(c);
             Assert.Equal(new[] { Quarter, Slowest, Middle }, calls.Where(d => d.Kind == "line").Select(d => d.Color));
@@ -56,7 +57,7 @@ namespace torneRio.Tests
             Assert.Equal(new[] { Quarter, Slowest, Middle }, baked.Where(o => o.Geometry is Rhino.Geometry.PolyCurve).Select(o => o.Attributes.ObjectColor));
             Assert.Equal("3.00", baked.Single(o => o.Text != null).Text);
 
-            Host.Select(c, 0, 1);
+            Canvas.Select(c, 0, 1);
             c.ExpireSolution(true);
             calls = Draw(c);
             Assert.Equal(5, calls.Count(d => d.Kind == "point"));
@@ -68,7 +69,7 @@ namespace torneRio.Tests
         public void MakeGradientAddsAGradientControl()
         {
             var doc = new GH_Document();
-            var c = Host.Drop(new streamline_plotter(), doc);
+            var c = Canvas.Drop(new streamline_plotter(), doc);
             var menu = new ToolStripDropDown();
             c.AppendAdditionalMenuItems(menu);
             menu.Items.Cast<ToolStripItem>().Single(i => i.Text == "Make Gradient").PerformClick();
@@ -78,13 +79,13 @@ namespace torneRio.Tests
         [Fact]
         public void AnimatorAdvancesEachSolveAndResets()
         {
-            var c = Host.Drop(new time_streamline_plotter());
+            var c = Canvas.Drop(new time_streamline_plotter());
             c.Params.Input[0].SetPersistentData(Read(Csv));
             c.ExpireSolution(true);
             Assert.Empty(Draw(c));
             c.ExpireSolution(true);
             Assert.Equal(("arrow", Slowest), Draw(c).Select(d => (d.Kind, d.Color)).Single());
-            Host.Press(c);
+            Canvas.Press(c);
             Assert.Empty(Draw(c));
         }
     }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -8,6 +9,8 @@ using Grasshopper.GUI.Canvas;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Special;
 using Rhino;
+using Rhino.Display;
+using Rhino.DocObjects;
 using Rhino.Geometry;
 using static torneRio.Example.Canvas;
 
@@ -15,7 +18,8 @@ namespace torneRio.Example
 {
     /// <summary>
     /// The host's part, as a person would do it: meshes in the document, the components dropped, wired
-    /// and set, solved, the buttons pressed, and the CFD Model component drawn to a PNG.
+    /// and set, solved, the buttons pressed, the results read and plotted where the case folder holds
+    /// them, the previews drawn, a bake, and the CFD Model component drawn to a PNG.
     /// Usage: Example.exe case-folder TCFD-folder
     /// </summary>
     public static class Program
@@ -67,6 +71,45 @@ namespace torneRio.Example
             Console.WriteLine("  {0}: {1}", file.Substring(caseFolder.Length + 1), File.Exists(file) ? File.ReadAllText(file).Trim() : "(not written)");
         }
 
+        static string Drawn(GH_Component c)
+        {
+            var display = new DisplayPipeline();
+            c.DrawViewportWires(new GH_PreviewArgs(display));
+            return string.Join(", ", display.Calls.GroupBy(d => d.Kind).Select(g => g.Count() + " " + g.Key + "s"));
+        }
+
+        /// <summary>CFD Results reads the case's result files; its streamline data feeds both plotters.</summary>
+        static void Plot(GH_Document doc, cfdModel model, string casePath)
+        {
+            var results = Drop(new cfdResults(), doc);
+            results.Params.Input[0].AddSource(model.Params.Output[0]);
+            Press(results);
+            var stream = (cfd_stream)Out(results, 0).Single();
+            Console.WriteLine("Read: {0} streamlines", stream.mStreams.Count);
+            foreach (Mesh m in Out(results, 1))
+            {
+                var fields = new[] { "Cp", "P" }.Where(m.UserDictionary.ContainsKey)
+                    .Select(f => string.Format("{0} {1:0.###} to {2:0.###}", f, ((List<double>)m.UserDictionary[f]).Min(), ((List<double>)m.UserDictionary[f]).Max()));
+                Console.WriteLine("  {0}: {1}", m.GetUserString("cfd_name"), string.Join(", ", fields.DefaultIfEmpty("no fields")));
+            }
+            if (stream.mStreams.Count == 0) return;
+
+            var plotter = Drop(new streamline_plotter(), doc);
+            plotter.Params.Input[1].AddSource(results.Params.Output[0]);
+            plotter.Params.Input[2].SetPersistentData(3);
+            plotter.ExpireSolution(true);
+            Console.WriteLine("Streamline Plotter: speeds {0:0.##} to {1:0.##} m/s; preview: {2}", Out(plotter, 0)[0], Out(plotter, 1)[0], Drawn(plotter));
+            var ids = new List<Guid>();
+            plotter.BakeGeometry(RhinoDoc.ActiveDoc, new ObjectAttributes(), ids);
+            Console.WriteLine("  bake: {0} objects added to the document", ids.Count);
+
+            var animator = Drop(new time_streamline_plotter(), doc);
+            animator.Params.Input[0].AddSource(results.Params.Output[0]);
+            animator.Params.Input[1].SetPersistentData(4);
+            for (int step = 0; step < 4; step++) animator.ExpireSolution(true);
+            Console.WriteLine("Streamline Animator: after 3 steps, preview: {0}", Drawn(animator));
+        }
+
         public static int Main(string[] args)
         {
             if (args.Length < 2)
@@ -98,6 +141,8 @@ namespace torneRio.Example
             Press(model, 2);
             Console.WriteLine("Open:");
             Show(casePath, Path.Combine(casePath, "paraview.log"));
+
+            Plot(doc, model, casePath);
 
             var attributes = model.Attributes;
             attributes.Pivot = new PointF(10, 10);

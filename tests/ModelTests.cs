@@ -28,7 +28,7 @@ namespace torneRio.Tests
         }
 
         /// <summary>The example's case, solved: a solid probe tower and a membrane canopy in a 30 degree wind.</summary>
-        static (cfdModel, string, GH_Document) Case()
+        internal static (cfdModel, string, GH_Document) Case()
         {
             var dir = Host.TempDir();
             var doc = new GH_Document();

@@ -23,8 +23,8 @@ namespace GH_IO.Serialization
 
 namespace Grasshopper.Kernel
 {
-    public enum GH_ParamAccess { item, list, tree }
-    public enum GH_RuntimeMessageLevel { Remark, Warning, Error }
+    public enum GH_ParamAccess { item, list }
+    public enum GH_RuntimeMessageLevel { Error }
 
     public interface IGH_Attributes
     {
@@ -39,7 +39,6 @@ namespace Grasshopper.Kernel
 
     public interface IGH_Component
     {
-        string Name { get; }
         void ExpireSolution(bool recompute);
     }
 
@@ -110,7 +109,6 @@ namespace Grasshopper.Kernel
     public class GH_Param : GH_DocumentObject
     {
         public GH_Component Owner;
-        public GH_ParamAccess Access;
         public bool Optional;
         public readonly List<GH_Param> Sources = new List<GH_Param>();
         public List<object> PersistentData = new List<object>();
@@ -138,23 +136,23 @@ namespace Grasshopper.Kernel
         internal GH_ParamManager(GH_Component owner, List<GH_Param> list) { this.owner = owner; this.list = list; }
         public GH_Param this[int index] { get { return list[index]; } }
 
-        int Add(string name, string nickname, GH_ParamAccess access, object @default)
+        int Add(string name, string nickname, object @default)
         {
-            var p = new GH_Param { Name = name, NickName = nickname, Access = access, Owner = owner };
+            var p = new GH_Param { Name = name, NickName = nickname, Owner = owner };
             p.CreateAttributes();
             if (@default != null) p.PersistentData.Add(@default);
             list.Add(p);
             return list.Count - 1;
         }
-        public int AddTextParameter(string name, string nickname, string description, GH_ParamAccess access, string @default = null) { return Add(name, nickname, access, @default); }
-        public int AddNumberParameter(string name, string nickname, string description, GH_ParamAccess access, double? @default = null) { return Add(name, nickname, access, @default); }
-        public int AddIntegerParameter(string name, string nickname, string description, GH_ParamAccess access, int? @default = null) { return Add(name, nickname, access, @default); }
-        public int AddBooleanParameter(string name, string nickname, string description, GH_ParamAccess access, bool? @default = null) { return Add(name, nickname, access, @default); }
-        public int AddPointParameter(string name, string nickname, string description, GH_ParamAccess access) { return Add(name, nickname, access, null); }
-        public int AddMeshParameter(string name, string nickname, string description, GH_ParamAccess access) { return Add(name, nickname, access, null); }
-        public int AddCurveParameter(string name, string nickname, string description, GH_ParamAccess access) { return Add(name, nickname, access, null); }
-        public int AddBoxParameter(string name, string nickname, string description, GH_ParamAccess access) { return Add(name, nickname, access, null); }
-        public int AddGenericParameter(string name, string nickname, string description, GH_ParamAccess access) { return Add(name, nickname, access, null); }
+        public int AddTextParameter(string name, string nickname, string description, GH_ParamAccess access, string @default = null) { return Add(name, nickname, @default); }
+        public int AddNumberParameter(string name, string nickname, string description, GH_ParamAccess access, double? @default = null) { return Add(name, nickname, @default); }
+        public int AddIntegerParameter(string name, string nickname, string description, GH_ParamAccess access, int? @default = null) { return Add(name, nickname, @default); }
+        public int AddBooleanParameter(string name, string nickname, string description, GH_ParamAccess access, bool? @default = null) { return Add(name, nickname, @default); }
+        public int AddPointParameter(string name, string nickname, string description, GH_ParamAccess access) { return Add(name, nickname, null); }
+        public int AddMeshParameter(string name, string nickname, string description, GH_ParamAccess access) { return Add(name, nickname, null); }
+        public int AddCurveParameter(string name, string nickname, string description, GH_ParamAccess access) { return Add(name, nickname, null); }
+        public int AddBoxParameter(string name, string nickname, string description, GH_ParamAccess access) { return Add(name, nickname, null); }
+        public int AddGenericParameter(string name, string nickname, string description, GH_ParamAccess access) { return Add(name, nickname, null); }
     }
 
     public class GH_InputParamManager : GH_ParamManager
@@ -235,15 +233,11 @@ namespace Grasshopper.Kernel
     {
         public readonly GH_ComponentParamServer Params = new GH_ComponentParamServer();
         readonly List<(GH_RuntimeMessageLevel Level, string Text)> messages = new List<(GH_RuntimeMessageLevel, string)>();
-        public string Description, Category, SubCategory;
 
         protected GH_Component(string name, string nickname, string description, string category, string subCategory)
         {
             Name = name;
             NickName = nickname;
-            Description = description;
-            Category = category;
-            SubCategory = subCategory;
             RegisterInputParams(new GH_InputParamManager(this));
             RegisterOutputParams(new GH_OutputParamManager(this));
         }
@@ -424,7 +418,7 @@ namespace Grasshopper.GUI.Gradient
 
 namespace Grasshopper.GUI.Canvas
 {
-    public enum GH_CanvasChannel { Wires, Objects }
+    public enum GH_CanvasChannel { Objects }
     public enum GH_ObjectResponse { Ignore, Handled }
     public enum GH_Palette { Normal, Blue }
 

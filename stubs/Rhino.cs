@@ -151,8 +151,9 @@ namespace Rhino.Geometry
                 var queue = new Queue<int>(new[] { start });
                 while (queue.Count > 0)
                 {
-                    var edges = Edges(faces[queue.Dequeue()]).ToList();
-                    foreach (int g in edges.SelectMany(e => SharingEdge(faces, e)).Distinct())
+                    int f = queue.Dequeue();
+                    var edges = Edges(faces[f]).ToList();
+                    foreach (int g in faces.AdjacentFaces(f))
                     {
                         if (seen[g]) continue;
                         seen[g] = true;
@@ -166,12 +167,6 @@ namespace Rhino.Geometry
                 }
             }
             return flipped;
-        }
-
-        static IEnumerable<int> SharingEdge(MeshFaceList faces, (int, int) e)
-        {
-            for (int i = 0; i < faces.Count; i++)
-                if (Edges(faces[i]).Any(x => x == e || x == (e.Item2, e.Item1))) yield return i;
         }
 
         /// <summary>Flood fill over shared edges where the normals differ by at most (or at least) angleRadians.</summary>
@@ -206,7 +201,7 @@ namespace Rhino.Geometry
 
 namespace Rhino.Display
 {
-    public enum PointStyle { Simple, ControlPoint, ActivePoint, RoundSimple, RoundControlPoint }
+    public enum PointStyle { RoundSimple }
 
     /// <summary>Records each draw call, so that a caller can read back what was drawn and in which colour.</summary>
     public class DisplayPipeline

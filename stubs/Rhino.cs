@@ -125,8 +125,8 @@ namespace Rhino.Geometry
             int n = src.Vertices.Count;
             for (int i = 0; i < off.Faces.Count; i++) off.Faces.SetFace(i, off.Faces[i].Flip());
             src.Append(off);
-            var edges = src.Faces.Take(mesh.Faces.Count).SelectMany(Edges).ToList();
-            foreach (var e in edges.Where(e => !edges.Contains((e.Item2, e.Item1))))
+            var edges = new HashSet<(int, int)>(src.Faces.Take(mesh.Faces.Count).SelectMany(Edges));
+            foreach (var e in edges.Where(e => !edges.Contains((e.Item2, e.Item1))).ToList())
                 src.Faces.AddFace(e.Item2, e.Item1, e.Item1 + n, e.Item2 + n);
             src.Normals.ComputeNormals();
             return src;

@@ -15,7 +15,7 @@ namespace torneRio.Tests
     public class ModelTests
     {
         static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
-        static readonly Vector3d Wind = new Vector3d(Math.Cos(Math.PI / 6), Math.Sin(Math.PI / 6), 0);
+        internal static readonly Vector3d Wind = new Vector3d(Math.Cos(Math.PI / 6), Math.Sin(Math.PI / 6), 0);
 
         /// <summary>A per-user config folder of its own for WriteCFD_Model, with or without the template.</summary>
         static void Config(bool install)

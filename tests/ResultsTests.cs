@@ -13,7 +13,7 @@ namespace torneRio.Tests
 {
     public class ResultsTests
     {
-        static readonly Vector3d Wind = new Vector3d(Math.Cos(Math.PI / 6), Math.Sin(Math.PI / 6), 0);
+        static readonly Vector3d Wind = ModelTests.Wind;
         /// <summary>The example's rotation centre: the middle of the tower and canopy.</summary>
         static readonly Point3d Centre = new Point3d(9, 5, 15);
         static readonly Transform ToSolver = Transform.Rotation(-Math.PI / 6, Centre);

@@ -939,8 +939,9 @@ namespace torneRio
         }
         /// <summary>
         /// Reads the streamline CSV from the last line back to line 1, skipping the header. A line
-        /// with fewer than 6 fields ends the current trace and starts a new one. Points and
-        /// velocities are taken back from solver metres into the user frame.
+        /// with fewer than 6 fields ends the current trace and starts a new one. Points are taken
+        /// back from solver metres into the user frame; velocities stay in m/s and are only
+        /// turned back by the wind angle.
         /// </summary>
         public void ReadStreamlines(ref cfd_stream mstream) 
         {
@@ -997,7 +998,7 @@ namespace torneRio
                     pt.Transform(inv_xform);
 
                     Vector3d vel = new Vector3d(Convert.ToDouble(tokens[3]), Convert.ToDouble(tokens[4]), Convert.ToDouble(tokens[5]));
-                    vel.Transform(inv_xform);
+                    vel.Transform(GetXForm());
 
                     double speed = vel.Length;
                     mstream.MinMax(speed);

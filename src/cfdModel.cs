@@ -79,7 +79,7 @@ namespace torneRio
             tunnel.Transform(model.GetXForm());
 
             List<Curve> profile = new List<Curve>();
-            model.MakeWindProfile(windTunnel, 1.0, profile, new List<Curve>());
+            model.MakeWindProfile(windTunnel, RhinoUnits.meter_to_user(), profile, new List<Curve>());
             foreach (var curve in profile)
                 curve.Transform(model.GetXForm());
 

@@ -146,20 +146,28 @@ namespace torneRio.Tests
         [Fact]
         public void TunnelAndProfileAreTurnedByTheWindAngle()
         {
-            var (c, _, _) = Case();
-            var tunnel = (Box)Canvas.Out(c, 1).Single();
-            var points = Canvas.Box(0, 0, 0, 10, 10, 30).Vertices.Concat(Canvas.Grid(6, 12, 2, 6).Vertices).Select(v => (Vector3d)(Point3d)v).ToList();
-            var across = Vector3d.CrossProduct(Vector3d.ZAxis, Wind);
-            Assert.True((tunnel.Plane.XAxis - Wind).Length < 1e-9);
-            Assert.Equal(points.Max(p => p * Wind) - points.Min(p => p * Wind) + 200, tunnel.X.Length, 9);
-            Assert.Equal(points.Max(p => p * across) - points.Min(p => p * across) + 100, tunnel.Y.Length, 9);
-            Assert.Equal(30.0 + 50, tunnel.Z.Length, 9);
-            Assert.All(points, p => Assert.True(tunnel.Contains((Point3d)p)));
+            RhinoDoc.ActiveDoc.ModelUnitSystem = UnitSystem.Millimeters;
+            try
+            {
+                var (c, _, _) = Case();
+                var tunnel = (Box)Canvas.Out(c, 1).Single();
+                var points = Canvas.Box(0, 0, 0, 10, 10, 30).Vertices.Concat(Canvas.Grid(6, 12, 2, 6).Vertices).Select(v => (Vector3d)(Point3d)v).ToList();
+                var across = Vector3d.CrossProduct(Vector3d.ZAxis, Wind);
+                Assert.True((tunnel.Plane.XAxis - Wind).Length < 1e-9);
+                Assert.Equal(points.Max(p => p * Wind) - points.Min(p => p * Wind) + 200, tunnel.X.Length, 9);
+                Assert.Equal(points.Max(p => p * across) - points.Min(p => p * across) + 100, tunnel.Y.Length, 9);
+                Assert.Equal(30.0 + 50, tunnel.Z.Length, 9);
+                Assert.All(points, p => Assert.True(tunnel.Contains((Point3d)p)));
 
-            var profile = Canvas.Out(c, 2).Cast<Curve>().ToList();
-            Assert.Equal(11 * (4 + 5 * 2), profile.Count);
-            Assert.True((profile[0].PointAtEnd - profile[0].PointAtStart - 12 * Wind).Length < 1e-9);
-            Assert.Equal(40.0, profile[0].PointAtStart.Z, 9);
+                var profile = Canvas.Out(c, 2).Cast<Curve>().ToList();
+                Assert.Equal(11 * (4 + 5 * 2), profile.Count);
+                Assert.True((profile[0].PointAtEnd - profile[0].PointAtStart - 12000 * Wind).Length < 1e-9);
+                Assert.Equal(40.0, profile[0].PointAtStart.Z, 9);
+            }
+            finally
+            {
+                RhinoDoc.ActiveDoc.ModelUnitSystem = UnitSystem.Meters;
+            }
         }
 
         [Fact]

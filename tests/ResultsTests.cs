@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Special;
+using Rhino;
 using Rhino.Geometry;
 using torneRio.Example;
 using Xunit;
@@ -63,22 +64,30 @@ namespace torneRio.Tests
         [Fact]
         public void ReadStreamlinesTurnsTracesBackIntoTheModel()
         {
-            var (r, _, dir) = Case();
-            Result(dir, "sets/streamLines-1", "track0_U.csv", "x,y,z,U_0,U_1,U_2\n0,0,1,1,0,0\n1,0,1,2,0,0\n2,0,1,4,0,0\nend\n5,1,2,3,0,0\n4,1,2,5,0,0\n\n");
-            Canvas.Press(r);
-            var s = (cfd_stream)Canvas.Out(r, 0).Single();
-            Assert.Equal((2, 1.0, 5.0), (s.mStreams.Count, s.minU, s.maxU));
-            Assert.All(s.mStreams, t => Assert.True((t.mPoly.Last() - t.mPoly.First()) * Wind > 0));
-            var first = new Point3d(0, 0, 1);
-            first.Transform(Transform.Rotation(Math.PI / 6, Centre));
-            Assert.True(first.DistanceTo(s.mStreams[1].mPoly[0]) < 1e-9);
-            Assert.True((s.mStreams[1].mData[0] - Wind).Length < 1e-9);
-            Assert.Equal(new[] { 1.0, 2.0, 4.0 }, s.mStreams[1].mU.Select(u => Math.Round(u, 9)));
+            RhinoDoc.ActiveDoc.ModelUnitSystem = UnitSystem.Millimeters;
+            try
+            {
+                var (r, _, dir) = Case();
+                Result(dir, "sets/streamLines-1", "track0_U.csv", "x,y,z,U_0,U_1,U_2\n0,0,1,1,0,0\n1,0,1,2,0,0\n2,0,1,4,0,0\nend\n5,1,2,3,0,0\n4,1,2,5,0,0\n\n");
+                Canvas.Press(r);
+                var s = (cfd_stream)Canvas.Out(r, 0).Single();
+                Assert.Equal((2, 1.0, 5.0), (s.mStreams.Count, s.minU, s.maxU));
+                Assert.All(s.mStreams, t => Assert.True((t.mPoly.Last() - t.mPoly.First()) * Wind > 0));
+                var first = new Point3d(0, 0, 1000);
+                first.Transform(Transform.Rotation(Math.PI / 6, Centre));
+                Assert.True(first.DistanceTo(s.mStreams[1].mPoly[0]) < 1e-9);
+                Assert.True((s.mStreams[1].mData[0] - Wind).Length < 1e-9);
+                Assert.Equal(new[] { 1.0, 2.0, 4.0 }, s.mStreams[1].mU.Select(u => Math.Round(u, 9)));
 
-            var plotter = Canvas.Drop(new streamline_plotter(), new GH_Document());
-            plotter.Params.Input[1].AddSource(r.Params.Output[0]);
-            plotter.ExpireSolution(true);
-            Assert.Equal(new object[] { 1.0, 5.0 }, Canvas.Out(plotter, 0).Concat(Canvas.Out(plotter, 1)));
+                var plotter = Canvas.Drop(new streamline_plotter(), new GH_Document());
+                plotter.Params.Input[1].AddSource(r.Params.Output[0]);
+                plotter.ExpireSolution(true);
+                Assert.Equal(new object[] { 1.0, 5.0 }, Canvas.Out(plotter, 0).Concat(Canvas.Out(plotter, 1)));
+            }
+            finally
+            {
+                RhinoDoc.ActiveDoc.ModelUnitSystem = UnitSystem.Meters;
+            }
         }
 
         [Fact]

@@ -953,6 +953,7 @@ namespace torneRio
             if (File.Exists(readfile))
             {
                 var inv_xform = GetScaleRotate_InvXForm();
+                var xform = GetXForm();
                 cfd_streamline strm = null;
                 bool first = true;
                 Point3d e_org = Point3d.Origin;
@@ -998,7 +999,7 @@ namespace torneRio
                     pt.Transform(inv_xform);
 
                     Vector3d vel = new Vector3d(Convert.ToDouble(tokens[3]), Convert.ToDouble(tokens[4]), Convert.ToDouble(tokens[5]));
-                    vel.Transform(GetXForm());
+                    vel.Transform(xform);
 
                     double speed = vel.Length;
                     mstream.MinMax(speed);

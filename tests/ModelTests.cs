@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using Grasshopper.Kernel;
-using Rhino;
 using Rhino.Geometry;
 using torneRio.Example;
 using Xunit;
@@ -71,8 +70,7 @@ namespace torneRio.Tests
         public void WriteButtonWritesTheCaseInTheSolverFrame()
         {
             Config(true);
-            RhinoDoc.ActiveDoc.ModelUnitSystem = UnitSystem.Millimeters;
-            try
+            Host.InMillimetres(() =>
             {
                 var (c, dir, _) = Case();
                 Canvas.Press(c);
@@ -107,11 +105,7 @@ namespace torneRio.Tests
                     .SelectMany(k => Numbers(tcfd["1_patch-" + k])));
                 Assert.Equal("\"1:tower_30\"", tcfd["1_surfaceSample-patches"]);
                 Assert.StartsWith("userDefinedFunctions", lines.Last());
-            }
-            finally
-            {
-                RhinoDoc.ActiveDoc.ModelUnitSystem = UnitSystem.Meters;
-            }
+            });
         }
 
         [Fact]
@@ -146,8 +140,7 @@ namespace torneRio.Tests
         [Fact]
         public void TunnelAndProfileAreTurnedByTheWindAngle()
         {
-            RhinoDoc.ActiveDoc.ModelUnitSystem = UnitSystem.Millimeters;
-            try
+            Host.InMillimetres(() =>
             {
                 var (c, _, _) = Case();
                 var tunnel = (Box)Canvas.Out(c, 1).Single();
@@ -163,18 +156,13 @@ namespace torneRio.Tests
                 Assert.Equal(11 * (4 + 5 * 2), profile.Count);
                 Assert.True((profile[0].PointAtEnd - profile[0].PointAtStart - 12000 * Wind).Length < 1e-9);
                 Assert.Equal(40.0, profile[0].PointAtStart.Z, 9);
-            }
-            finally
-            {
-                RhinoDoc.ActiveDoc.ModelUnitSystem = UnitSystem.Meters;
-            }
+            });
         }
 
         [Fact]
         public void WriteStlTakesTheModelOfTheCfdModelComponent()
         {
-            RhinoDoc.ActiveDoc.ModelUnitSystem = UnitSystem.Millimeters;
-            try
+            Host.InMillimetres(() =>
             {
                 var (c, dir, doc) = Case();
                 var model = (CFD_Model)Canvas.Out(c, 0).Single();
@@ -197,11 +185,7 @@ namespace torneRio.Tests
                 missing.Params.Input[2].AddSource(c.Params.Output[0]);
                 Canvas.Press(missing);
                 Assert.Equal(2, Directory.GetFiles(dir, "*.stl").Length);
-            }
-            finally
-            {
-                RhinoDoc.ActiveDoc.ModelUnitSystem = UnitSystem.Meters;
-            }
+            });
         }
     }
 }

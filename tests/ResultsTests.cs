@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Special;
-using Rhino;
 using Rhino.Geometry;
 using torneRio.Example;
 using Xunit;
@@ -64,8 +63,7 @@ namespace torneRio.Tests
         [Fact]
         public void ReadStreamlinesTurnsTracesBackIntoTheModel()
         {
-            RhinoDoc.ActiveDoc.ModelUnitSystem = UnitSystem.Millimeters;
-            try
+            Host.InMillimetres(() =>
             {
                 var (r, _, dir) = Case();
                 Result(dir, "sets/streamLines-1", "track0_U.csv", "x,y,z,U_0,U_1,U_2\n0,0,1,1,0,0\n1,0,1,2,0,0\n2,0,1,4,0,0\nend\n5,1,2,3,0,0\n4,1,2,5,0,0\n\n");
@@ -83,11 +81,7 @@ namespace torneRio.Tests
                 plotter.Params.Input[1].AddSource(r.Params.Output[0]);
                 plotter.ExpireSolution(true);
                 Assert.Equal(new object[] { 1.0, 5.0 }, Canvas.Out(plotter, 0).Concat(Canvas.Out(plotter, 1)));
-            }
-            finally
-            {
-                RhinoDoc.ActiveDoc.ModelUnitSystem = UnitSystem.Meters;
-            }
+            });
         }
 
         [Fact]

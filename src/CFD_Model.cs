@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using Rhino.Geometry;
 
@@ -119,8 +120,8 @@ namespace torneRio
             // write the file here.....
 
             Point3d centerPoint = sphere.Center;
-            string line0 = string.Format("centerPoint ='({0} {1} {2})'", centerPoint.X, centerPoint.Y, centerPoint.Z);
-            string line1 = string.Format("radius ='{0}'", sphere.Radius);
+            string line0 = string.Format(CultureInfo.InvariantCulture, "centerPoint ='({0} {1} {2})'", centerPoint.X, centerPoint.Y, centerPoint.Z);
+            string line1 = string.Format(CultureInfo.InvariantCulture, "radius ='{0}'", sphere.Radius);
             string line2 = string.Format("nPoints ='{0}'", nbPoints);
 
             using (StreamWriter writer = new StreamWriter(stream_file))
@@ -177,8 +178,8 @@ namespace torneRio
             // write the file here.....
          
 
-            string line0 = string.Format("rhoInf ={0}", wt.mProfile.rho);
-            string line1 = string.Format("UInf = '({0} 0  0)'", wt.mProfile.wind_vb);
+            string line0 = string.Format(CultureInfo.InvariantCulture, "rhoInf ={0}", wt.mProfile.rho);
+            string line1 = string.Format(CultureInfo.InvariantCulture, "UInf = '({0} 0  0)'", wt.mProfile.wind_vb);
             string pline = string.Empty; 
             for(int i=0; i<mesh_names.Count;i++) {
                 if (mesh_probe[i])
@@ -436,15 +437,15 @@ namespace torneRio
         void MakeEntry(string key, Point3d p)
         {
             string val = string.Empty;
-            val = " \"" + Convert.ToString(p.X) + "\"";
-            val = val + " \"" + Convert.ToString(p.Y) + "\"";
-            val = val + " \"" + Convert.ToString(p.Z) + "\"";
+            val = " \"" + Convert.ToString(p.X, CultureInfo.InvariantCulture) + "\"";
+            val = val + " \"" + Convert.ToString(p.Y, CultureInfo.InvariantCulture) + "\"";
+            val = val + " \"" + Convert.ToString(p.Z, CultureInfo.InvariantCulture) + "\"";
             mfile_dict[key] = val;
         }
         void MakeEntry(string key, double d)
         {
             string val = string.Empty;
-            val = " \"" + Convert.ToString(d) + "\"";
+            val = " \"" + Convert.ToString(d, CultureInfo.InvariantCulture) + "\"";
             mfile_dict[key] = val;
         }
         void MakeEntry(string key, int d)
@@ -463,8 +464,8 @@ namespace torneRio
         void MakeEntry(string key, Point2d p)
         {
             string val = string.Empty;
-            val = " \"" + Convert.ToString(p.X) + "\"";
-            val = val + " \"" + Convert.ToString(p.Y) + "\"";
+            val = " \"" + Convert.ToString(p.X, CultureInfo.InvariantCulture) + "\"";
+            val = val + " \"" + Convert.ToString(p.Y, CultureInfo.InvariantCulture) + "\"";
             mfile_dict[key] = val;
         }
         void MakeEntry(string key, string sz)
@@ -502,9 +503,9 @@ namespace torneRio
                 for (int i = 0; i < wt.mProfile.mProfile.Count; i++)
                 {
                     var sp = wt.mProfile.mProfile[i];
-                    writer.Write(Convert.ToString(sp.H*RhinoUnits.user_to_meter()));
+                    writer.Write(Convert.ToString(sp.H*RhinoUnits.user_to_meter(), CultureInfo.InvariantCulture));
                     writer.Write(",");
-                    writer.Write(Convert.ToString(sp.vb));
+                    writer.Write(Convert.ToString(sp.vb, CultureInfo.InvariantCulture));
                     writer.Write(",");
                     writer.Write(Convert.ToString(0));
                     writer.Write(",");
@@ -560,8 +561,8 @@ namespace torneRio
             mfile_dict["1_surfaceSample-patches"] = val;
         }
         /// <summary>
-        /// One box per mesh, the mesh box enlarged by 0.05, at level 1; refinement_level is not
-        /// used.
+        /// One box per mesh, the mesh box in the solver frame enlarged by 0.05 m, at level 1;
+        /// refinement_level is not used.
         /// </summary>
         void MakeRefinementRegions() 
         {
@@ -572,6 +573,7 @@ namespace torneRio
                 return;
             }
             int level = 1;
+            xFormObjects(GetScaleRotateXForm());
             for(int i = 1; i <= (meshes.Count); i++) 
             {
                 BoundingBox bb = meshes[i-1].GetBoundingBox(true);
@@ -587,6 +589,7 @@ namespace torneRio
                 localKey = "1_refinementRegion-" + i + "_type";
                 MakeEntry(localKey, "box");
             }
+            xFormObjects(GetScaleRotate_InvXForm());
             MakeEntry("1_numberOfRefinementRegions", meshes.Count);
         }
         void MakeWindTunnelBox()
@@ -634,6 +637,7 @@ namespace torneRio
 
                 string filename = stl_path + @"\" + string.Format("stl_obj_{0}.stl", i+1);   // just to make sure that we do not have space in the name
                 System.Guid tag = rObjects.AddMesh(st_meshes[i]);
+                rObjects.UnselectAll();
                 rObjects.Select(tag);
                 Rhino.RhinoApp.RunScript("-_Export \"" + filename + "\" _Enter", false);
                 rObjects.Delete(tag, true);
@@ -672,6 +676,7 @@ namespace torneRio
 
                 string filename = stl_path + @"\"  + STL_MeshName(i) + ".stl";
                 System.Guid tag = rObjects.AddMesh(meshes[i]);
+                rObjects.UnselectAll();
                 rObjects.Select(tag);
                 Rhino.RhinoApp.RunScript("-_Export \"" + filename + "\" _Enter", false);
                 rObjects.Delete(tag, true); 
@@ -700,8 +705,8 @@ namespace torneRio
 
         /// <summary>
         /// Returns 0 on success, 1 when no template.tcfd is found, 2 when a mesh cannot be
-        /// exported. The models are moved into the solver frame only for STL export and sizing the
-        /// streamline sphere, and are moved back on every path.
+        /// exported. The models are moved into the solver frame only for STL export, sizing the
+        /// streamline sphere and the refinement boxes, and are moved back on every path.
         /// </summary>
         public int WriteCFD_Model()
         {

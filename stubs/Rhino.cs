@@ -55,6 +55,12 @@ namespace Rhino
             if (o != null) o.IsSelected = true;
             return o != null;
         }
+        public int UnselectAll()
+        {
+            var selected = FindAll(x => x.IsSelected);
+            selected.ForEach(x => x.IsSelected = false);
+            return selected.Count;
+        }
         public bool Delete(Guid id, bool quiet) { return RemoveAll(x => x.Id == id) > 0; }
     }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using Rhino;
 
@@ -24,6 +25,21 @@ namespace torneRio.Tests
             finally
             {
                 RhinoDoc.ActiveDoc.ModelUnitSystem = UnitSystem.Meters;
+            }
+        }
+
+        /// <summary>Runs a test where the decimal separator is a comma.</summary>
+        public static void InCommaCulture(Action test)
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                test();
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
             }
         }
     }

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using Grasshopper.Kernel;
+using Rhino;
 using Rhino.Geometry;
 using torneRio.Example;
 using Xunit;
@@ -57,7 +58,7 @@ namespace torneRio.Tests
 
         static double[] Numbers(string entry)
         {
-            return entry.Split('"').Where((t, i) => i % 2 == 1).Select(double.Parse).ToArray();
+            return entry.Split('"').Where((t, i) => i % 2 == 1).Select(t => double.Parse(t, CultureInfo.InvariantCulture)).ToArray();
         }
 
         static Point3d Point(string entry)
@@ -66,14 +67,22 @@ namespace torneRio.Tests
             return new Point3d(v[0], v[1], v[2]);
         }
 
+        static Dictionary<string, string> Entries(string[] lines)
+        {
+            return lines.Where(l => l.StartsWith("\"")).ToDictionary(l => l.Split('"')[1], l => l.Substring(l.IndexOf('"', 1) + 1).Trim());
+        }
+
         [Fact]
         public void WriteButtonWritesTheCaseInTheSolverFrame()
         {
             Config(true);
-            Host.InMillimetres(() =>
+            Host.InMillimetres(() => Host.InCommaCulture(() =>
             {
                 var (c, dir, _) = Case();
+                var selected = RhinoDoc.ActiveDoc.Objects.AddMesh(Canvas.Box(100, 100, 0, 101, 101, 1));
+                RhinoDoc.ActiveDoc.Objects.Select(selected);
                 Canvas.Press(c);
+                RhinoDoc.ActiveDoc.Objects.Delete(selected, true);
                 Assert.Empty(c.RuntimeMessages(GH_RuntimeMessageLevel.Error));
                 var model = (CFD_Model)Canvas.Out(c, 0).Single();
 
@@ -90,7 +99,7 @@ namespace torneRio.Tests
                 Assert.Contains("nPoints ='300'", File.ReadAllText(Path.Combine(dir, "script", "streamline.py")));
 
                 var lines = File.ReadAllLines(Path.Combine(dir, "Project_30.tcfd"));
-                var tcfd = lines.Where(l => l.StartsWith("\"")).ToDictionary(l => l.Split('"')[1], l => l.Substring(l.IndexOf('"', 1) + 1).Trim());
+                var tcfd = Entries(lines);
                 Assert.Equal(new[] { "boundingBox", "1_iterations", "1_backgroundMeshSize", "1_featureEdgesIncludedAngle", "numberOfProbes" }, tcfd.Keys.Take(5));
                 Assert.Equal(new[] { "\"yes\"", "\"500\"", "\"0.001\"", "\"95\"", "\"0\"" }, tcfd.Values.Take(5));
 
@@ -105,7 +114,14 @@ namespace torneRio.Tests
                     .SelectMany(k => Numbers(tcfd["1_patch-" + k])));
                 Assert.Equal("\"1:tower_30\"", tcfd["1_surfaceSample-patches"]);
                 Assert.StartsWith("userDefinedFunctions", lines.Last());
-            });
+
+                // Refinement boxes are the solver-frame boxes of the meshes, 0.05 m larger.
+                model.make_refinement_regions = true;
+                Assert.Equal(0, model.WriteCFD_Model());
+                tcfd = Entries(File.ReadAllLines(Path.Combine(dir, "Project_30.tcfd")));
+                Near(tower.Min - new Vector3d(0.05, 0.05, 0.05), Point(tcfd["1_refinementRegion-1_box-min"]));
+                Near(tower.Max + new Vector3d(0.05, 0.05, 0.05), Point(tcfd["1_refinementRegion-1_box-max"]));
+            }));
         }
 
         [Fact]

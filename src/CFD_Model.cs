@@ -959,7 +959,7 @@ namespace torneRio
             {
                 var inv_xform = GetScaleRotate_InvXForm();
                 var xform = GetXForm();
-                cfd_streamline strm = null;
+                cfd_streamline strm = new cfd_streamline();
                 bool first = true;
                 Point3d e_org = Point3d.Origin;
                 Point3d e_dest = Point3d.Origin;
@@ -990,7 +990,7 @@ namespace torneRio
                         continue;
                     }
 
-                    Point3d pt = new Point3d(Convert.ToDouble(tokens[0]), Convert.ToDouble(tokens[1]), Convert.ToDouble(tokens[2]));
+                    Point3d pt = new Point3d(Convert.ToDouble(tokens[0], CultureInfo.InvariantCulture), Convert.ToDouble(tokens[1], CultureInfo.InvariantCulture), Convert.ToDouble(tokens[2], CultureInfo.InvariantCulture));
                     if (first)
                     {
                         first = false;
@@ -1003,7 +1003,7 @@ namespace torneRio
 
                     pt.Transform(inv_xform);
 
-                    Vector3d vel = new Vector3d(Convert.ToDouble(tokens[3]), Convert.ToDouble(tokens[4]), Convert.ToDouble(tokens[5]));
+                    Vector3d vel = new Vector3d(Convert.ToDouble(tokens[3], CultureInfo.InvariantCulture), Convert.ToDouble(tokens[4], CultureInfo.InvariantCulture), Convert.ToDouble(tokens[5], CultureInfo.InvariantCulture));
                     vel.Transform(xform);
 
                     double speed = vel.Length;
@@ -1052,10 +1052,10 @@ namespace torneRio
                         {
                             continue;
                         }
-                        Point3d pt = new Point3d(Convert.ToDouble(tokens[0]), Convert.ToDouble(tokens[1]), Convert.ToDouble(tokens[2]));
+                        Point3d pt = new Point3d(Convert.ToDouble(tokens[0], CultureInfo.InvariantCulture), Convert.ToDouble(tokens[1], CultureInfo.InvariantCulture), Convert.ToDouble(tokens[2], CultureInfo.InvariantCulture));
                         pt.Transform(inv_xform);
 
-                        double pressure = Convert.ToDouble(tokens[3]);
+                        double pressure = Convert.ToDouble(tokens[3], CultureInfo.InvariantCulture);
                         // The RTree id is the index into myResultPressure and myResultPoint; the
                         // three collections must be filled together.
                         mResultTreeData.Insert(pt, myResultPressure.Count);
@@ -1097,10 +1097,10 @@ namespace torneRio
                         continue;
                     }
 
-                    Point3d pt = new Point3d(Convert.ToDouble(tokens[0]), Convert.ToDouble(tokens[1]), Convert.ToDouble(tokens[2]));
+                    Point3d pt = new Point3d(Convert.ToDouble(tokens[0], CultureInfo.InvariantCulture), Convert.ToDouble(tokens[1], CultureInfo.InvariantCulture), Convert.ToDouble(tokens[2], CultureInfo.InvariantCulture));
                     pt.Transform(inv_xform);
 
-                    double pressure = Convert.ToDouble(tokens[3]);
+                    double pressure = Convert.ToDouble(tokens[3], CultureInfo.InvariantCulture);
                     pressure *= 1.25;
                     mResultTreeData.Insert(pt, myResultPressure.Count);
                     myResultPressure.Add(pressure);
@@ -1562,11 +1562,12 @@ namespace torneRio
 
         /// <summary>
         /// Mean of the nonzero values over faces connected within 90 degrees. When all of them are
-        /// zero it recurses into those neighbours and returns the first nonzero value. There is no
-        /// visited set, so on large zero regions this can recurse deeply and revisit faces.
+        /// zero it recurses into those neighbours and returns the first nonzero value. Each face is
+        /// entered once per search, so a region with no values at all gives 0.
         /// </summary>
-        private double SpreadDataOverFace(Mesh m, int faceIndex, List<double> mParams)
+        private double SpreadDataOverFace(Mesh m, int faceIndex, List<double> mParams, HashSet<int> visited)
         {
+            if (!visited.Add(faceIndex)) return 0.0;
             double toll = 1e-16;
             double radians = 90 * (Math.PI/180.0);
             int[] faces_index = m.Faces.GetConnectedFaces(faceIndex, radians, false);
@@ -1590,7 +1591,7 @@ namespace torneRio
 
                 for (int i = 0; i < faces_index.Length; i++)
                 {
-                    double val = SpreadDataOverFace(m, faces_index[i], mParams);
+                    double val = SpreadDataOverFace(m, faces_index[i], mParams, visited);
                     if (Math.Abs(val) > toll)
                     {
                         return val; ;
@@ -1625,7 +1626,7 @@ namespace torneRio
             {
                 if (Math.Abs(mValues[i]) < offset_toll)
                 {
-                    double val = SpreadDataOverFace(m, i, mValues);
+                    double val = SpreadDataOverFace(m, i, mValues, new HashSet<int>());
                     mValues[i] = val;
                 }
 
@@ -1693,7 +1694,7 @@ namespace torneRio
             {
                 if (Math.Abs(mValues[i]) < offset_toll)
                 {
-                    double val = SpreadDataOverFace(m, i, mValues);
+                    double val = SpreadDataOverFace(m, i, mValues, new HashSet<int>());
                     mValues[i] = val;
                 }
 

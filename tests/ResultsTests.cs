@@ -85,21 +85,41 @@ namespace torneRio.Tests
         }
 
         [Fact]
+        public void ReadStreamlinesTakesDotDecimalsAndATraceThatEndsTheFile()
+        {
+            Host.InCommaCulture(() =>
+            {
+                var s = StreamlineTests.Read("x,y,z,U_0,U_1,U_2\n0,0,1,2,0,0\n\n0.5,1,1,1.5,0,0\n1.5,1,1,2.5,0,0");
+                Assert.Equal(2, s.mStreams.Count);
+                Assert.Equal(new[] { 1.5, 2.5 }, s.mStreams[0].mU);
+                Assert.Equal(0.5, s.mStreams[0].mPoly[0].X);
+            });
+        }
+
+        [Fact]
         public void ReadMapsCpAndPOntoTheProbeMeshes()
         {
-            var (r, c, dir) = Case();
-            TowerAndCanopy(dir);
-            Canvas.Press(r);
-            Assert.Equal(0.3333333, Field(r, 0, "Cp")[0], 6);
-            Assert.Equal(0.3666667, Field(r, 0, "Cp")[6], 6);
-            Assert.Equal(1.25 * 0.3666667, Field(r, 0, "P")[6], 6);
-            Assert.Null(Field(r, 1, "Cp"));
+            Host.InCommaCulture(() =>
+            {
+                var (r, c, dir) = Case();
+                TowerAndCanopy(dir);
+                Canvas.Press(r);
+                Assert.Equal(0.3333333, Field(r, 0, "Cp")[0], 6);
+                Assert.Equal(0.3666667, Field(r, 0, "Cp")[6], 6);
+                Assert.Equal(1.25 * 0.3666667, Field(r, 0, "P")[6], 6);
+                Assert.Null(Field(r, 1, "Cp"));
 
-            var canopy = c.Params.Input[1].Sources[1].Owner;
-            Canvas.Source<GH_BooleanToggle>(canopy.Params.Input[2].Sources[0].Owner, 1).Value = true;
-            Canvas.Press(r);
-            Assert.Equal(new[] { 1.2, 0.85, 0.5 }, new[] { 0, 24, 48 }.Select(i => Math.Round(Field(r, 1, "Cp")[i], 9)));
-            Assert.Equal(1.25 * 0.5, Field(r, 1, "P")[48], 9);
+                var canopy = c.Params.Input[1].Sources[1].Owner;
+                Canvas.Source<GH_BooleanToggle>(canopy.Params.Input[2].Sources[0].Owner, 1).Value = true;
+                Canvas.Press(r);
+                Assert.Equal(new[] { 1.2, 0.85, 0.5 }, new[] { 0, 24, 48 }.Select(i => Math.Round(Field(r, 1, "Cp")[i], 9)));
+                Assert.Equal(1.25 * 0.5, Field(r, 1, "P")[48], 9);
+
+                // A probe with no sample on it keeps zeros.
+                Pressures(dir, (12.5, 2.5, 6, 0.8));
+                Canvas.Press(r);
+                Assert.All(Field(r, 0, "Cp"), v => Assert.Equal(0.0, v));
+            });
         }
 
         [Fact]

@@ -113,16 +113,15 @@ namespace torneRio
             DA.GetData<int>(2, ref speed_tag_count);
             DA.GetData<double>(3, ref text_height);      
 
-            // Reset puts the animation back at step 0 without reading the stream input again.
+            // Reset reads the stream input again and puts the animation back at step 0.
             if (GetUpdateButtonClick())
-            {
-                time_step = 0; 
-                return;
-            }
+                mstream = null;
 
-            // Once a stream is held it is not read again; each solve only moves the animation on
-            // by one step.
-            if (mstream != null)//have results, animate it!
+            // While the input holds the same stream, each solve only moves the animation on by one
+            // step; new stream data is read and starts over.
+            cfd_stream in_stream = null;
+            DA.GetData<cfd_stream>(0, ref in_stream);
+            if (mstream != null && mstream == in_stream)//have results, animate it!
             {
                 DA.SetData(0, mstream.minU);
                 DA.SetData(1, mstream.maxU);
@@ -183,10 +182,10 @@ namespace torneRio
                 int nBlocks = stream.mData.Count - 1;
                 if (nBlocks == 0) continue;
 
-                // Each stream is cut into runs of tail_l segments; a stream shorter than one run
-                // is drawn as a single run of all its segments.
-                int nSeries = nBlocks / tail_l;
-                if (nSeries == 0)
+                // Each stream is cut into runs of tail_l segments, the last run taking what is left;
+                // a stream shorter than one run is drawn as a single run of all its segments.
+                int nSeries = (nBlocks + tail_l - 1) / tail_l;
+                if (nBlocks < tail_l)
                 {
                     tail_l = nBlocks;
                     nSeries = 1;

@@ -87,6 +87,12 @@ namespace torneRio.Tests
             Assert.Equal(("arrow", Slowest), Draw(c).Select(d => (d.Kind, d.Color)).Single());
             Canvas.Press(c);
             Assert.Empty(Draw(c));
+
+            // New data starts over; 25 segments in runs of 10 draw a head in each of the three runs.
+            c.Params.Input[0].SetPersistentData(Read("x,y,z,U_0,U_1,U_2\n" + string.Concat(Enumerable.Range(0, 26).Select(i => i + ",0,1,1,0,0\n"))));
+            c.ExpireSolution(true);
+            c.ExpireSolution(true);
+            Assert.Equal(3, Draw(c).Count(d => d.Kind == "arrow"));
         }
     }
 }

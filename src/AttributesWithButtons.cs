@@ -79,6 +79,7 @@ namespace torneRio
         protected override void Render(GH_Canvas canvas, Graphics graphics, GH_CanvasChannel channel)
         {
             base.Render(canvas, graphics, channel);
+            if (channel != GH_CanvasChannel.Objects) return;
             RectangleF buttonbounds = ButtonBounds();
             GH_Palette pal = GH_Palette.Normal;
             if( bButtonClicked)

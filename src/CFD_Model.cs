@@ -1287,9 +1287,7 @@ namespace torneRio
                             int[] vertex_indices = m.TopologyVertices.MeshVertexIndices(c_point.ComponentIndex.Index);
                             for(int j=0; j< vertex_indices.Length; j++)
                             {
-                                // The topology-vertex and edge cases index myResultPressure by
-                                // mesh vertex index rather than by i.
-                                mParams[vertex_indices[j]] += myResultPressure[vertex_indices[j]];
+                                mParams[vertex_indices[j]] += myResultPressure[i];
                                 mCount[vertex_indices[j]]++;
                             }
                             break;
@@ -1299,14 +1297,14 @@ namespace torneRio
                             int[] vertex_ind_I = m.TopologyVertices.MeshVertexIndices(top_egde.I);
                             for (int j = 0; j < vertex_ind_I.Length; j++)
                             {
-                                mParams[vertex_ind_I[j]] += myResultPressure[vertex_ind_I[j]];
+                                mParams[vertex_ind_I[j]] += myResultPressure[i];
                                 mCount[vertex_ind_I[j]]++;
                             }
 
                             int[] vertex_ind_j = m.TopologyVertices.MeshVertexIndices(top_egde.J);
                             for (int j = 0; j < vertex_ind_j.Length; j++)
                             {
-                                mParams[vertex_ind_j[j]] += myResultPressure[vertex_ind_j[j]];
+                                mParams[vertex_ind_j[j]] += myResultPressure[i];
                                 mCount[vertex_ind_j[j]]++;
                             }
                             break;

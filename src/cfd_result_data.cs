@@ -96,7 +96,9 @@ namespace torneRio
       for(int k = 0; k < iSurfMesh.Vertices.Count; k++)
       {
         // Changes the surface mesh's own normals in place.
-        iSurfMesh.Normals[k].Unitize();
+        Vector3f normal = iSurfMesh.Normals[k];
+        normal.Unitize();
+        iSurfMesh.Normals[k] = normal;
 
         Point3d pi = new Point3d(iSurfMesh.Vertices[k]);
         Point3d pik1 = new Point3d(iSurfMesh.Normals[k].X * do_me, iSurfMesh.Normals[k].Y * do_me, iSurfMesh.Normals[k].Z * do_me); //normal scaled to offset distance

@@ -137,7 +137,8 @@ namespace torneRio
         {
             if (mstream == null) return;
 
-   
+            ColorScale.MinAbsoluteVal = mstream.minU;
+            ColorScale.MaxAbsoluteVal = mstream.maxU;
             if (style == 1)//polylines
             {
                 foreach (cfd_streamline stream in mstream.mStreams)
@@ -246,8 +247,8 @@ namespace torneRio
 
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            // A missing Style input leaves mstream from the last solve, so the preview keeps
-            // drawing the old data.
+            // Nothing is drawn or baked until both Style and stream data arrive.
+            mstream = null;
             style = 0;
             if (!DA.GetData(0, ref style)) return;
              
@@ -307,9 +308,9 @@ namespace torneRio
                             string tag = string.Format("{0:0.00}", stream.mU[i]);
 
                             // The text stands in the plane whose normal is Z crossed with the
-                            // segment, so for a vertical segment the normal is zero.
+                            // segment; a vertical segment, where that is zero, takes the up plane.
                             Vector3d textNormal = Vector3d.CrossProduct(Vector3d.ZAxis, new_line.Direction);
-                            Plane textPlane = new Plane(stream.mPoly[i + 1], textNormal);
+                            Plane textPlane = textNormal.IsZero ? stream.GetUpPlane(new_line) : new Plane(stream.mPoly[i + 1], textNormal);
 
                             args.Display.Draw3dText(tag, clr, textPlane, text_height, "Arial", false, false);
                         }

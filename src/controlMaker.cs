@@ -37,9 +37,8 @@ namespace torneRio
 			ghGradientControl.CreateAttributes();
 			ghGradientControl.Attributes.Pivot = GetOutPivot(ghDocument, caller.Attributes, 0);
 			ghGradientControl.Gradient = new GH_Gradient(gparams, colors);
-			// 2147483647 is int.MaxValue, passed as the insertion index for every object added
-			// here.
-			ghDocument.AddObject(ghGradientControl, false, 2147483647);
+			// int.MaxValue is passed as the insertion index for every object added here.
+			ghDocument.AddObject(ghGradientControl, false, int.MaxValue);
 		}
 		public void out_AddGradientPanel(GH_Document document, int param, List<double> gparams, List<Color> colors)
 		{
@@ -49,7 +48,7 @@ namespace torneRio
 			// output param.
 			ghGradientControl.Attributes.Pivot = GetOutPivot(document, ghGradientControl.Attributes , param);
 			ghGradientControl.Gradient = new GH_Gradient(gparams, colors);
-			document.AddObject(ghGradientControl, false, 2147483647);
+			document.AddObject(ghGradientControl, false, int.MaxValue);
 		}
 
 		/// <summary>
@@ -61,13 +60,10 @@ namespace torneRio
 			float width = 130;
 			RectangleF bounds = this.mOwner.Attributes.Bounds;
 			RectangleF rectangle = other.Bounds;
-			RectangleF bounds2 = other.Bounds;
 			PointF pivot = mOwner.Params.Input[param].Attributes.Pivot;
-			float x = this.mOwner.Attributes.Pivot.X - bounds.Width * 0.5f - width;
-			float num = 0;
-			float x2 = x - rectangle.Width - num;
-			float y = mOwner.Attributes.Pivot.Y + pivot.Y - bounds2.Height * 0.5f;
-			return new PointF(x2, y);
+			float x = this.mOwner.Attributes.Pivot.X - bounds.Width * 0.5f - width - rectangle.Width;
+			float y = mOwner.Attributes.Pivot.Y + pivot.Y - rectangle.Height * 0.5f;
+			return new PointF(x, y);
 		}
 		/// <summary>
 		/// Puts the new object 50 units right of mOwner's right edge, level with output param's
@@ -79,9 +75,8 @@ namespace torneRio
 			RectangleF bounds = this.mOwner.Attributes.Bounds;
 			PointF pivot = mOwner.Params.Output[param].Attributes.Pivot;
 			float x = this.mOwner.Attributes.Pivot.X + bounds.Width * 0.5f + width;
-			float x2 = x;
 			float y = pivot.Y;
-			return new PointF(x2, y);
+			return new PointF(x, y);
 		}
 		/// <summary>
 		/// The name comes from input param while the source comes from output param, so both
@@ -89,24 +84,24 @@ namespace torneRio
 		/// </summary>
 		public void out_AddPanel(GH_Document document, int param, string value)
 		{
-			GH_Panel GH_Panel = new GH_Panel();
-			GH_Panel.Name = mOwner.Params.Input[param].Name;
-			GH_Panel.CreateAttributes();
-			GH_Panel.Attributes.Pivot = GetOutPivot(document, GH_Panel.Attributes , param);
-			GH_Panel.UserText = value;
-			document.AddObject(GH_Panel, false, 2147483647);
+			GH_Panel panel = new GH_Panel();
+			panel.Name = mOwner.Params.Input[param].Name;
+			panel.CreateAttributes();
+			panel.Attributes.Pivot = GetOutPivot(document, panel.Attributes , param);
+			panel.UserText = value;
+			document.AddObject(panel, false, int.MaxValue);
 			// The source is attached after AddObject, once the panel is in the document.
-			GH_Panel.AddSource(mOwner.Params.Output[param]);
+			panel.AddSource(mOwner.Params.Output[param]);
 		}
 		public void AddPanel(GH_Document document, int param, string value)
 		{
-			GH_Panel GH_Panel = new GH_Panel();
-			GH_Panel.Name = mOwner.Params.Input[param].Name;
-			GH_Panel.CreateAttributes();
-			GH_Panel.Attributes.Pivot = GetPivot(document, GH_Panel.Attributes , param);
-			GH_Panel.UserText = value;
-			document.AddObject(GH_Panel, false, 2147483647);
-			mOwner.Params.Input[param].AddSource(GH_Panel);
+			GH_Panel panel = new GH_Panel();
+			panel.Name = mOwner.Params.Input[param].Name;
+			panel.CreateAttributes();
+			panel.Attributes.Pivot = GetPivot(document, panel.Attributes , param);
+			panel.UserText = value;
+			document.AddObject(panel, false, int.MaxValue);
+			mOwner.Params.Input[param].AddSource(panel);
 		}
 		/// <summary>
 		/// names and values are matched by index, so values needs at least as many entries as
@@ -128,7 +123,7 @@ namespace torneRio
 				item.Selected = (i == def);
 				availableParam.ListItems.Add(item);
 			}
-			document.AddObject(availableParam, false, 2147483647);
+			document.AddObject(availableParam, false, int.MaxValue);
 			mOwner.Params.Input[param].AddSource(availableParam);
 		}
 		/// <summary>
@@ -158,7 +153,7 @@ namespace torneRio
 				item.Selected = (i == sel);
 				availableParam.ListItems.Add(item);
 			}
-			document.AddObject(availableParam, false, 2147483647);
+			document.AddObject(availableParam, false, int.MaxValue);
 			mOwner.Params.Input[param].AddSource(availableParam);
 		}
 		public void AddPressureType(GH_Document document, int param, int def)
@@ -219,7 +214,7 @@ namespace torneRio
 			ghNumberSlider.Slider.Minimum = (decimal)min;
 			ghNumberSlider.Slider.DecimalPlaces = precision;
 			ghNumberSlider.SetSliderValue((decimal)value);
-			document.AddObject(ghNumberSlider, false, 2147483647);
+			document.AddObject(ghNumberSlider, false, int.MaxValue);
 			mOwner.Params.Input[param].AddSource(ghNumberSlider);
 		}
 		public void AddIntSlider(GH_Document document, int param, int min, int max, int value)
@@ -235,7 +230,7 @@ namespace torneRio
 			ghNumberSlider.Slider.Minimum = (decimal)min;
 			ghNumberSlider.Slider.DecimalPlaces = 0;
 			ghNumberSlider.SetSliderValue((decimal)value);
-			document.AddObject(ghNumberSlider, false, 2147483647);
+			document.AddObject(ghNumberSlider, false, int.MaxValue);
 			mOwner.Params.Input[param].AddSource(ghNumberSlider);
 		}
 		public void AddBoolean(GH_Document document, int param, bool value)
@@ -246,7 +241,7 @@ namespace torneRio
 			ghBool.CreateAttributes();
 			ghBool.Attributes.Pivot = GetPivot(document, ghBool.Attributes, param);
 			ghBool.Value = value;
-			document.AddObject(ghBool, false, 2147483647);
+			document.AddObject(ghBool, false, int.MaxValue);
 			mOwner.Params.Input[param].AddSource(ghBool);
 		}
 		public void AddButton(GH_Document document, int param)
@@ -256,7 +251,7 @@ namespace torneRio
 			ghButton.Attributes.Pivot = GetPivot(document, ghButton.Attributes, param);
 			ghButton.Name = mOwner.Params.Input[param].Name;
 			ghButton.NickName = mOwner.Params.Input[param].Name;
-			document.AddObject(ghButton, false, 2147483647);
+			document.AddObject(ghButton, false, int.MaxValue);
 			mOwner.Params.Input[param].AddSource(ghButton);
 		}
 	}

@@ -93,7 +93,7 @@ namespace torneRio
 			for (int i = 0; i < no; i++)
 			{
 				RectangleF optionbounds = OptionBounds(i);
-				Boolean opt = OptionClick()==i?true:false;
+				Boolean opt = OptionClick() == i;
 				pal = GH_Palette.Normal;
 				if (opt)
 					pal = GH_Palette.Blue;
@@ -157,8 +157,8 @@ namespace torneRio
 		{
 			// Only the left mouse button presses a button; other buttons fall through to the
 			// default handling.
-			var flag = e.Button == MouseButtons.Left;
-			if (ButtonBounds().Contains(e.CanvasLocation) & flag)
+			var leftButton = e.Button == MouseButtons.Left;
+			if (ButtonBounds().Contains(e.CanvasLocation) & leftButton)
 			{
 				bButtonClicked = true;
 				this.UpdateComponent();
@@ -167,7 +167,7 @@ namespace torneRio
 			}
 			for (int i = 0;i<nbOptions();i++ )
 			{
-				if (OptionBounds(i).Contains(e.CanvasLocation) & flag)
+				if (OptionBounds(i).Contains(e.CanvasLocation) & leftButton)
 				{
 					optionClicked = i;
 					this.UpdateComponent();
@@ -208,8 +208,8 @@ namespace torneRio
         /// </summary>
         public override GH_ObjectResponse RespondToMouseUp(GH_Canvas sender, GH_CanvasMouseEvent e)
         {
-            bool flag = e.Button == MouseButtons.Left;
-            if (ButtonBounds().Contains(e.CanvasLocation) & flag)
+            bool leftButton = e.Button == MouseButtons.Left;
+            if (ButtonBounds().Contains(e.CanvasLocation) & leftButton)
             {
                 if (bButtonClicked)
                 {
@@ -218,7 +218,7 @@ namespace torneRio
                     return GH_ObjectResponse.Handled;
                 }
             }
-			if (optionClicked>=0 & flag)
+			if (optionClicked>=0 & leftButton)
 			{
 				if(OptionBounds(optionClicked).Contains(e.CanvasLocation))
 				{

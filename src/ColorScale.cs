@@ -43,20 +43,20 @@ namespace torneRio
 
             // Only n in 0..66 can occur here, so the branches for n above 66 are never reached.
             if (n >= 0 && n <= 20) r = 255;
-            else if (n >= 21 && n <= 33) r = 255 + -14 * (n - 20);
+            else if (n >= 21 && n <= 33) r = 255 - 14 * (n - 20);
             else if (n >= 34 && n <= 66) r = 68;
             else if (n >= 67 && n <= 80) r = 68 + 13 * (n - 66);
             else r = 255;
 
             if (n >= 0 && n <= 20) g = 68 + 9 * n;
             else if (n >= 21 && n <= 50) g = 255;
-            else if (n >= 51 && n <= 66) g = 255 + -11 * (n - 50);
+            else if (n >= 51 && n <= 66) g = 255 - 11 * (n - 50);
             else g = 68;
 
             if (n >= 0 && n <= 33) b = 68;
             else if (n >= 34 && n <= 50) b = 68 + 11 * (n - 33);
             else if (n >= 51 && n <= 80) b = 255;
-            else b = 255 + -9 * (n - 80);
+            else b = 255 - 9 * (n - 80);
 
             return Color.FromArgb(r, g, b);
         }

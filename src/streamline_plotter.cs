@@ -93,8 +93,8 @@ namespace torneRio
                         if (speed_tag_interval > 0 && count % speed_tag_interval == 0 && i % point_interval == 0)//add speed tag
                         {
                             string tag = string.Format("{0:0.00}", stream.mU[i]);
-                            Guid ga = doc.Objects.AddText(tag, stream.GetUpPlane(new_line), text_height, "Arial", false, false, att);
-                            obj_ids.Add(ga);
+                            Guid text_id = doc.Objects.AddText(tag, stream.GetUpPlane(new_line), text_height, "Arial", false, false, att);
+                            obj_ids.Add(text_id);
                         }
                     }
                     count++;
@@ -117,8 +117,8 @@ namespace torneRio
                         {
                             Line new_line = new Line(stream.mPoly[i], stream.mPoly[i + 1]);                            
                             string tag = string.Format("{0:0.00}", stream.mU[i]);
-                            Guid ga = doc.Objects.AddText(tag, stream.GetUpPlane(new_line), text_height, "Arial", false, false, att);
-                            obj_ids.Add(ga);
+                            Guid text_id = doc.Objects.AddText(tag, stream.GetUpPlane(new_line), text_height, "Arial", false, false, att);
+                            obj_ids.Add(text_id);
                         }
                     }
                     count++;
@@ -193,7 +193,7 @@ namespace torneRio
 
             for (int i = 0; i < n; i++)
             {
-                double val = ColorScale.MinAbsoluteVal + (double)i * (ColorScale.MaxAbsoluteVal - ColorScale.MinAbsoluteVal) / (double)(n - 1);
+                double val = ColorScale.MinAbsoluteVal + i * (ColorScale.MaxAbsoluteVal - ColorScale.MinAbsoluteVal) / (n - 1);
 
                 mvals.Add(val);
                 mclrs.Add(ColorScale.GetColor(val));
@@ -323,7 +323,7 @@ namespace torneRio
                 // A max speed of zero or less is taken as 1 so the dot size factor stays finite.
                 double maxU = mstream.maxU > 0.0 ? mstream.maxU : 1;
                 // Dot size is speed * 0.5 / maxU, so the fastest point is drawn at size 0.5.
-                double saa = 0.5 / maxU;
+                double dot_scale = 0.5 / maxU;
                 Rhino.Display.PointStyle pStyle = Rhino.Display.PointStyle.RoundSimple;
 
                 foreach (cfd_streamline stream in mstream.mStreams)
@@ -331,7 +331,7 @@ namespace torneRio
                     for (int i = 0; i < stream.mPoly.Count; i++)
                     {
                         System.Drawing.Color clr = ColorScale.GetColor(stream.mU[i]);
-                        args.Display.DrawPoint(stream.mPoly[i], pStyle, (float)(stream.mU[i] * saa), clr);
+                        args.Display.DrawPoint(stream.mPoly[i], pStyle, (float)(stream.mU[i] * dot_scale), clr);
 
                         if (speed_tag_interval > 0 && count % speed_tag_interval == 0 && i % point_interval == 0 && i < stream.mPoly.Count - 1)
                         {

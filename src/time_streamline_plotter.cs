@@ -64,7 +64,7 @@ namespace torneRio
 
             for (int i = 0; i < n; i++)
             {
-                double val = ColorScale.MinAbsoluteVal + (double)i * (ColorScale.MaxAbsoluteVal - ColorScale.MinAbsoluteVal) / (double)(n - 1);
+                double val = ColorScale.MinAbsoluteVal + i * (ColorScale.MaxAbsoluteVal - ColorScale.MinAbsoluteVal) / (n - 1);
 
                 mvals.Add(val);
                 mclrs.Add(ColorScale.GetColor(val));
@@ -93,8 +93,7 @@ namespace torneRio
         private bool GetUpdateButtonClick()
         {
             AttributesWithButtons attr = (AttributesWithButtons)m_attributes;
-            bool doit = attr.Execute();
-            return doit;
+            return attr.Execute();
         }
        
         protected override void SolveInstance(IGH_DataAccess DA)

@@ -392,16 +392,16 @@ namespace torneRio
                 }
 
                 var cfd_name = i_meshes[i].GetUserString("cfd_name");
-                var ppprobe = i_meshes[i].GetUserString("cfd_probe");
+                var pprobe = i_meshes[i].GetUserString("cfd_probe");
                 if (cfd_name == null)
                 {
                     cfd_name = "_component_" + (unnamedcount++);
                 }
 
                 mesh_names.Add(cfd_name);
-                if (ppprobe != null)
+                if (pprobe != null)
                 {
-                    probe = Convert.ToBoolean(ppprobe);
+                    probe = Convert.ToBoolean(pprobe);
                 }
 
                 mesh_probe.Add(probe);
@@ -436,35 +436,30 @@ namespace torneRio
         }
         void MakeEntry(string key, Point3d p)
         {
-            string val = string.Empty;
-            val = " \"" + Convert.ToString(p.X, CultureInfo.InvariantCulture) + "\"";
+            string val = " \"" + Convert.ToString(p.X, CultureInfo.InvariantCulture) + "\"";
             val = val + " \"" + Convert.ToString(p.Y, CultureInfo.InvariantCulture) + "\"";
             val = val + " \"" + Convert.ToString(p.Z, CultureInfo.InvariantCulture) + "\"";
             mfile_dict[key] = val;
         }
         void MakeEntry(string key, double d)
         {
-            string val = string.Empty;
-            val = " \"" + Convert.ToString(d, CultureInfo.InvariantCulture) + "\"";
+            string val = " \"" + Convert.ToString(d, CultureInfo.InvariantCulture) + "\"";
             mfile_dict[key] = val;
         }
         void MakeEntry(string key, int d)
         {
-            string val = string.Empty;
-            val = " \"" + Convert.ToString(d) + "\"";
+            string val = " \"" + Convert.ToString(d) + "\"";
             mfile_dict[key] = val;
         }
         void MakeEntry(string key, int d, int k)
         {
-            string val = string.Empty;
-            val = " \"" + Convert.ToString(d) + "\"";
+            string val = " \"" + Convert.ToString(d) + "\"";
             val = val + " \"" + Convert.ToString(k) + "\"";
             mfile_dict[key] = val;
         }
         void MakeEntry(string key, Point2d p)
         {
-            string val = string.Empty;
-            val = " \"" + Convert.ToString(p.X, CultureInfo.InvariantCulture) + "\"";
+            string val = " \"" + Convert.ToString(p.X, CultureInfo.InvariantCulture) + "\"";
             val = val + " \"" + Convert.ToString(p.Y, CultureInfo.InvariantCulture) + "\"";
             mfile_dict[key] = val;
         }
@@ -544,7 +539,7 @@ namespace torneRio
         {
             MakeEntry("1_featureEdgesIncludedAngle", featureEdgesIncludedAngle);
         }
-        void MakeSamplePaches()
+        void MakeSamplePatches()
         {
             string val = string.Empty;
             int count = 0;
@@ -797,7 +792,7 @@ namespace torneRio
             MakeLayers();
             MakeFeatureEdgesIncludedAngle();
 
-            MakeSamplePaches();
+            MakeSamplePatches();
             MakeWalls();
             MakeProbes();
             MakeRefinementRegions();
@@ -857,7 +852,7 @@ namespace torneRio
             return TCFD_INSTALL_DIR;
         }
 
-        public void Call_TFCD()
+        public void Call_TCFD()
         {
             string paraViewPath = GetParaViewPath();
 
@@ -879,9 +874,9 @@ namespace torneRio
             var b = c + len * 0.5 * dir_up;
             var d = c - len * 0.5 * dir_up;
 
-            w_profile.Add(new LineCurve(b, d) as Curve);
-            w_profile.Add(new LineCurve(b, a) as Curve);
-            w_profile.Add(new LineCurve(d, a) as Curve);
+            w_profile.Add(new LineCurve(b, d));
+            w_profile.Add(new LineCurve(b, a));
+            w_profile.Add(new LineCurve(d, a));
         }
         public void MakeWindProfile(BoundingBox windTunnel, double wind_scale_factor, List<Curve> wind_profile, List<Curve> wind_lines)
         {
@@ -1293,15 +1288,15 @@ namespace torneRio
                             break;
 
                         case ComponentIndexType.MeshTopologyEdge:
-                            var top_egde = m.TopologyEdges.GetTopologyVertices(c_point.ComponentIndex.Index);
-                            int[] vertex_ind_I = m.TopologyVertices.MeshVertexIndices(top_egde.I);
+                            var top_edge = m.TopologyEdges.GetTopologyVertices(c_point.ComponentIndex.Index);
+                            int[] vertex_ind_I = m.TopologyVertices.MeshVertexIndices(top_edge.I);
                             for (int j = 0; j < vertex_ind_I.Length; j++)
                             {
                                 mParams[vertex_ind_I[j]] += myResultPressure[i];
                                 mCount[vertex_ind_I[j]]++;
                             }
 
-                            int[] vertex_ind_j = m.TopologyVertices.MeshVertexIndices(top_egde.J);
+                            int[] vertex_ind_j = m.TopologyVertices.MeshVertexIndices(top_edge.J);
                             for (int j = 0; j < vertex_ind_j.Length; j++)
                             {
                                 mParams[vertex_ind_j[j]] += myResultPressure[i];
@@ -1479,7 +1474,7 @@ namespace torneRio
         public void planeSearch(Object sender, EventArgs e)
         {
             double toll = _mesh_offset_distance * 0.01;
-            var args = ((RTreeEventArgs)e);
+            var args = (RTreeEventArgs)e;
             var search_plane = (cfd_search_plane)args.Tag;
             // mpoly stays null when the plane frame could not be inverted; such faces get no hits
             // and end up with 0.
@@ -1582,7 +1577,7 @@ namespace torneRio
             }
             if (counter > 0)
             {
-                return mean / (double)counter;
+                return mean / counter;
             }
             else
             {
@@ -1592,7 +1587,7 @@ namespace torneRio
                     double val = SpreadDataOverFace(m, faces_index[i], mParams, visited);
                     if (Math.Abs(val) > toll)
                     {
-                        return val; ;
+                        return val;
                     }
                 }
             }
@@ -1733,10 +1728,10 @@ namespace torneRio
             for (int i = 0; i < i_meshes.Count; i++) 
             {
                 bool probe = false;
-                var ppprobe = i_meshes[i].GetUserString("cfd_probe");
-                if (ppprobe != null)
+                var pprobe = i_meshes[i].GetUserString("cfd_probe");
+                if (pprobe != null)
                 {
-                    probe = Convert.ToBoolean(ppprobe);
+                    probe = Convert.ToBoolean(pprobe);
                 }
 
                 bool single_side = false;
@@ -1773,10 +1768,10 @@ namespace torneRio
             for (int i = 0; i < i_meshes.Count; i++)
             {
                 bool probe = false;
-                var ppprobe = i_meshes[i].GetUserString("cfd_probe");
-                if (ppprobe != null)
+                var pprobe = i_meshes[i].GetUserString("cfd_probe");
+                if (pprobe != null)
                 {
-                    probe = Convert.ToBoolean(ppprobe);
+                    probe = Convert.ToBoolean(pprobe);
                 }
 
                 if (probe)

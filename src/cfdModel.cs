@@ -71,7 +71,7 @@ namespace torneRio
             else if (attr.OptionClick() == 0)
                 model.Run_Processor();
             else if (attr.OptionClick() == 1)
-                model.Call_TFCD();
+                model.Call_TCFD();
 
             // The tunnel box and the profile are made in the wind frame, then turned back into the model.
             BoundingBox windTunnel = model.MakeWindTunnel();

@@ -81,7 +81,7 @@ namespace torneRio
       double tol = _mesh_offset_distance * 0.25;
       // Surface normals are scaled by the negative offset, so the matching solid node is looked
       // for on the side opposite the normal.
-      double do_me = -_mesh_offset_distance;
+      double normal_scale = -_mesh_offset_distance;
       
       RTree rt = new RTree();
       // Only solid-mesh vertices go into the tree, so both searches below return solid-mesh
@@ -101,7 +101,7 @@ namespace torneRio
         iSurfMesh.Normals[k] = normal;
 
         Point3d pi = new Point3d(iSurfMesh.Vertices[k]);
-        Point3d pik1 = new Point3d(iSurfMesh.Normals[k].X * do_me, iSurfMesh.Normals[k].Y * do_me, iSurfMesh.Normals[k].Z * do_me); //normal scaled to offset distance
+        Point3d pik1 = new Point3d(iSurfMesh.Normals[k].X * normal_scale, iSurfMesh.Normals[k].Y * normal_scale, iSurfMesh.Normals[k].Z * normal_scale); //normal scaled to offset distance
         Point3d pjx = pi + pik1;
         // A new relation object is made for each node, because the added entries are stored by
         // reference.

@@ -65,12 +65,12 @@ namespace torneRio
         protected override void SolveInstance(IGH_DataAccess DA)
         {
             // Any missing input ends the solve with no output rather than using defaults.
-            int iterator = 0;
+            int input_index = 0;
 			String quality = string.Empty;
-			if (!DA.GetData( iterator++, ref quality))
+			if (!DA.GetData( input_index++, ref quality))
 				return;
 			Boolean cd = false;
-			if (!DA.GetData(iterator++, ref cd))
+			if (!DA.GetData(input_index++, ref cd))
 				return;
 			cfd_Component_Params cfdparams = new cfd_Component_Params();
 			// The second argument is always false here.

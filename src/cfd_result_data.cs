@@ -61,14 +61,14 @@ namespace torneRio
     public void treeSearch(Object sender, EventArgs e)
     {
       // Called once for each RTree hit; the last hit found overwrites the earlier ones.
-      Int32 ma = ((RTreeEventArgs)e).Id;
+      Int32 id = ((RTreeEventArgs)e).Id;
       if(0 == _temp_mr.wh) //Surface mesh search
       { 
-        _temp_mr.i = ma;
+        _temp_mr.i = id;
       }
       else //solid mesh search
       {
-        _temp_mr.j = ma;
+        _temp_mr.j = id;
       }
     }
 
